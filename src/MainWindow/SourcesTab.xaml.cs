@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ServeToMe.Server.Data;
-using ServeToMe.Server.Data.Settings;
+using static ServeToMe.Server.Data.Settings;
 using Microsoft.Win32;
 using System.Diagnostics;
 using WPF.JoshSmith.ServiceProviders.UI;

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ServeToMe.Server.Data.Settings;
+using ServeToMe.Server.Data;
+using static ServeToMe.Server.Data.Settings;
 using ServeToMe.Utility;
 
 namespace ServeToMe.MainWindow

@@ -972,8 +972,8 @@ namespace ServeToMe.Server.Data {
             NotifyPropertyChanged("sources");
         }
 
-        public void AddFolder(string path, string name) {
-            AddSource(path, name == null ? Path.GetFileNameWithoutExtension(path) : name, Settings.source_types_folder());
+        public void AddFolder(string path, string nameToUseInBrowseList = null) {
+            AddSource(path, nameToUseInBrowseList == null ? Path.GetFileNameWithoutExtension(path) : nameToUseInBrowseList, Settings.source_types_folder());
         }
 
         public void AddPlaylistFile(string path, string name) {

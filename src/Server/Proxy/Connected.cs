@@ -5,7 +5,6 @@ using System.Windows;
 using System.Timers;
 
 using ServeToMe.Utility;
-using ServeToMe.ServerUpgrade;
 using ServeToMe.Server.Connection;
 using ServeToMe.Server.Data;
 using ServeToMe.Resources;

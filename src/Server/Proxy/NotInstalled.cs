@@ -2,11 +2,8 @@ using System;
 using System.ServiceProcess;
 using System.Windows;
 
-using ServeToMe.Helpers;
 using ServeToMe.Resources;
 using ServeToMe.Server.Data;
-using ServeToMe.Server.SharingArea;
-using ServeToMe.ServerUpgrade;
 using ServeToMe.UserSystem;
 using ServeToMe.Utility;
 

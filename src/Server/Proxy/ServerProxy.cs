@@ -10,7 +10,6 @@ using System.ComponentModel;
 
 using ServeToMe.Utility;
 using ServeToMe.Resources;
-using ServeToMe.Server.SharingArea;
 using ServeToMe.Server.Data;
 using ServeToMe.Server.Connection;
 using ServeToMe.UserSystem;
