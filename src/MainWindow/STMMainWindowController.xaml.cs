@@ -527,7 +527,7 @@ namespace ServeToMe.MainWindow {
             if (item == null) {
                 return;
             }
-            if (!(item.Tag is int)) {
+            if (!(item.Tag is string)) {
                 return;
             }
             // The adapter name from the tag is stored, and IPv6 is preferred only when the item

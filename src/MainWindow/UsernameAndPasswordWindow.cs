@@ -59,7 +59,7 @@ namespace ServeToMe.MainWindow
 			 || usernameField.Text == Settings.username_upnp ()
 			 || usernameField.Text == Settings.username_bypass ())
 			{
-				MessageBox.Show (string.Format(ServeToMe.Resources.STMUsernameAndPasswordWindowController.Username_unavailable,ServeToMe.Resources.STMUsernameAndPasswordWindowController.The_username______is_reserved_and_cannot_be_used_, this.usernameField.Text));
+				MessageBox.Show (string.Format(ServeToMe.Resources.STMUsernameAndPasswordWindowController.The_username______is_reserved_and_cannot_be_used_, this.usernameField.Text), ServeToMe.Resources.STMUsernameAndPasswordWindowController.Username_unavailable);
 				return;
 			}
 			

@@ -276,7 +276,7 @@ namespace ServeToMe.UserSystem
             }
             if (address.AddressFamily == AddressFamily.InterNetwork)
             {
-                uint u32 = BitConverter.ToUInt32(address.GetAddressBytes(), 0);
+                uint u32 = (uint)IPAddress.NetworkToHostOrder(BitConverter.ToInt32(address.GetAddressBytes(), 0));
                 if ((IN_PRIVATE(u32)) || (IN_ANY_LOCAL(u32)) || (IN_ZERONET(u32)))
                 {
                     return false;
@@ -313,7 +313,7 @@ namespace ServeToMe.UserSystem
             }
             if (address.AddressFamily == AddressFamily.InterNetwork)
             {
-                uint u32 = BitConverter.ToUInt32(address.GetAddressBytes(), 0);
+                uint u32 = (uint)IPAddress.NetworkToHostOrder(BitConverter.ToInt32(address.GetAddressBytes(), 0));
                 if ((IN_PRIVATE(u32)) || (IN_LINKLOCAL(u32)))
                 {
                     return true;

@@ -656,6 +656,9 @@ namespace ServeToMe.Server.Data {
                     u.exceptionPaths = new ObservableCollection<string>(exceptionPaths);
             }
             else {
+                if (u.password == null) {
+                    u.password = passwordHash;
+                }
                 if (u.exceptionPaths == null) {
                     u.exceptionPaths = new ObservableCollection<string>();
                 }
