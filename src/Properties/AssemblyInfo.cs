@@ -13,5 +13,3 @@ using System.Windows;
 
 [assembly: AssemblyVersion("4.0.135.0")]
 [assembly: AssemblyFileVersion("4.0.135.0")]
-
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ServeToMe.Tests")]
