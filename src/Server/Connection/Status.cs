@@ -74,6 +74,9 @@ namespace ServeToMe.Server.Connection
 					else
 						_plist.SetLength(0);
 					StatusHandler(this, results);
+					// A chunk can hold more than one plist; each complete one goes on.
+					if (BoyerMooreHorspool.Search(_plist, patternBytes, 0) != -1)
+						return DataReceived(new System.IO.MemoryStream());
 					// The next update may take any amount of time, so no timeout is set.
 					return DesiredFurtherAction.ContinueReadingIndefinitely;
 				}
