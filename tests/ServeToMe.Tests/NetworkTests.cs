@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using ServeToMe.Server.Data;
 using ServeToMe.Server.Proxy;
@@ -56,22 +57,26 @@ namespace ServeToMe.Tests
             Assert.Null(NetworkMonitoring.Instance.PreferredInterfaceFromInterfaces(new List<NetworkInterface>()));
         }
 
-        static string ExternalAddress(Dictionary<string, object> settings, Dictionary<string, object> mapping)
+        /// <summary>
+        /// What the External tab shows of a status with this mapping, under these settings.
+        /// </summary>
+        static string Shown(Func<Status, string> read, Dictionary<string, object> settings, Dictionary<string, object> mapping)
         {
             return UiContext.Run(() =>
             {
                 GlobalParent.Instance.ServerProxy.Settings = new Settings(settings);
-                return new Status(new Dictionary<string, object>() { { "portmapping", mapping } }).ExternalAddress;
+                return read(new Status(new Dictionary<string, object>() { { "portmapping", mapping } }));
             });
+        }
+
+        static string ExternalAddress(Dictionary<string, object> settings, Dictionary<string, object> mapping)
+        {
+            return Shown(status => status.ExternalAddress, settings, mapping);
         }
 
         static string ExternalPort(Dictionary<string, object> settings, Dictionary<string, object> mapping)
         {
-            return UiContext.Run(() =>
-            {
-                GlobalParent.Instance.ServerProxy.Settings = new Settings(settings);
-                return new Status(new Dictionary<string, object>() { { "portmapping", mapping } }).ExternalPort;
-            });
+            return Shown(status => status.ExternalPort, settings, mapping);
         }
 
         static Dictionary<string, object> Values(params object[] keysAndValues)
