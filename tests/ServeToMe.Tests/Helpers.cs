@@ -127,13 +127,8 @@ namespace ServeToMe.Tests
 
         public virtual void Dispose()
         {
-            Assert(UiContext.WaitFor(() => !GlobalParent.Instance.ServerProxy.IsRunning));
+            Xunit.Assert.True(UiContext.WaitFor(() => !GlobalParent.Instance.ServerProxy.IsRunning));
             Clean();
-        }
-
-        static void Assert(bool condition)
-        {
-            Xunit.Assert.True(condition);
         }
 
         static void Clean()

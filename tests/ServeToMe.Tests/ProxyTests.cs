@@ -49,7 +49,7 @@ namespace ServeToMe.Tests
         {
             WriteActiveSettings(FreePort());
             int newPort = FreePort();
-            string shared = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "servetome-tests-home", "Shared")).FullName;
+            string shared = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Shared")).FullName;
             using (new StandInServer())
             {
                 Assert.True(Running());
@@ -157,7 +157,7 @@ namespace ServeToMe.Tests
         [Fact]
         public void MediaStatusCountsTheFilesOfASharedFolder()
         {
-            string shared = Path.Combine(Path.GetTempPath(), "servetome-tests-home", "Shared");
+            string shared = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Shared");
             Directory.CreateDirectory(Path.Combine(shared, "Album"));
             foreach (string name in new[] { "a.mp3", "b.mp3", "Album/c.mp3" })
             {
