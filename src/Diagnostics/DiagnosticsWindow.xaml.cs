@@ -205,8 +205,8 @@ namespace ServeToMe.Diagnostics
                     }
                     else
                     {
-                        // An empty interface name passes. A named interface is reported through
-                        // SetFailureWithMessage, so it ends the run like any failure.
+                        // An empty interface name passes. A named interface is reported as a warning,
+                        // so the run goes on.
                         string bindAdapter = GlobalParent.Instance.ServerProxy.Settings.ServerAdapterInterfaceName;
                         if (!bindAdapter.Equals(""))
                         {
@@ -214,7 +214,7 @@ namespace ServeToMe.Diagnostics
                             // since not binding to 0.0.0.0 can still be intentional...
                             string configuredBoundBindAdapterFormat = STMDiagnosticsWindowController.The_server_is_running_on_network_interface_____as_;
                             string configuredBoundBindAdapter = String.Format(configuredBoundBindAdapterFormat, bindAdapter);
-                            view.SetFailureWithMessage(configuredBoundBindAdapter + "\r\n\r\n" + response);
+                            view.SetWarningWithMessage(configuredBoundBindAdapter + "\r\n\r\n" + response);
                         }
                         else
                         {
@@ -235,7 +235,7 @@ namespace ServeToMe.Diagnostics
                     Int64 bonjourErrorCode = PlistValue<Int64>.OrDefault(bonjourResult, Status.bonjour_errorcode_key());
                     if (bonjourResult == null || bonjourErrorCode != 0)
                     {
-                        view.SetFailureWithMessage(bonjourResult != null ? bonjourResult.ToString()
+                        view.SetFailureWithMessage(bonjourResult != null ? PlistHelpers.ToString(bonjourResult, 0)
                                                                             : STMDiagnosticsWindowController.Bonjour_service_not_created_);
                         return;
                     }

@@ -142,7 +142,7 @@ namespace ServeToMe.MainWindow {
             localAddressPopup.Items.Add(notAvailableItem);
             localAddressPopup.IsEnabled = false;
             // Grey, disabled "not available" state shown whenever the server is not running.
-            localAddressPopup.Foreground = new SolidColorBrush(Color.FromScRgb(1.0F, 0.5F, 0.6F, 0.5F));
+            localAddressPopup.Foreground = new SolidColorBrush(Color.FromScRgb(1.0F, 0.5F, 0.5F, 0.5F));
             localAddressPopup.SelectedItem = notAvailableItem;
 
             localPortLabel.Content = ServeToMe.Resources.STMMainWindowController.not_available;
@@ -269,7 +269,7 @@ namespace ServeToMe.MainWindow {
             localAddressPopup.Foreground = new SolidColorBrush(Color.FromScRgb(1.0F, 1.0F, 1.0F, 1.0F));
 
             localPortLabel.Foreground = new SolidColorBrush(Color.FromScRgb(1.0F, 1.0F, 1.0F, 1.0F));
-            localPortLabel.Content = GlobalParent.Instance.ServerProxy.Settings.port.ToString();
+            localPortLabel.Content = GlobalParent.Instance.ServerProxy.Settings.ServerPort.ToString();
 
             List<LocalAddress> addresses = LocalAddresses();
 

@@ -67,7 +67,7 @@ namespace ServeToMe.MainWindow
 			// existing user. If we're creating a new user, then just default to
 			// no sources being allowed.
 			
-			bool newUserAccess = true;
+			bool newUserAccess = false;
 			List<string> newUserExceptionFilePaths = new List<string> ();
 			
 			// Looked up before any removal, so a rename keeps the old user's access and exception

@@ -94,6 +94,19 @@ namespace ServeToMe.Tests
         }
 
         [Fact]
+        public void UnappliedEditsOutliveTheServersEnd()
+        {
+            WriteActiveSettings(FreePort());
+            using (new StandInServer())
+            {
+                Assert.True(Running());
+                UiContext.Run(() => Proxy.Settings.port = 4242);
+            }
+            Assert.True(Stopped());
+            Assert.Equal(4242, UiContext.Run(() => Proxy.Settings.port));
+        }
+
+        [Fact]
         public void APortInUseIsPublishedOnce()
         {
             TcpListener taken = new TcpListener(IPAddress.Loopback, 0);
@@ -105,7 +118,7 @@ namespace ServeToMe.Tests
             UiContext.Run(() => Proxy.PropertyChanged += (sender, e) => { if (e.PropertyName == "ExitErrorDictionary") published++; });
             using (StandInServer server = new StandInServer())
             {
-                Assert.True(server.WaitForOutput("in use"));
+                Assert.True(server.WaitForOutput("not served"));
                 Assert.True(UiContext.WaitFor(() => published == 1));
                 Thread.Sleep(5000);
             }

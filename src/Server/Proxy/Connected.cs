@@ -47,7 +47,7 @@ namespace ServeToMe.Server.Proxy
             // to NotRunning, which itself checks whether the service is still installed.
             StatusConnection.Handler = delegate(Connection.Connection connection, Exception error)
             {
-                new NotRunning(proxyParent, GlobalParent.Instance.ServerProxy, settings);
+                new NotRunning(proxyParent, GlobalParent.Instance.ServerProxy, this.Settings);
             };
         }
 
