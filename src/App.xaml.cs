@@ -56,6 +56,7 @@ namespace ServeToMe
             // end the application.
             ShutdownMode = ShutdownMode.OnExplicitShutdown;
             Locations.PopulateUserLocationsIfNeeded(true);
+            GlobalParent.Instance.ServerProxy.Settings.SetCurrentVersion();
             ShutdownMode = ShutdownMode.OnLastWindowClose;
         }
     }

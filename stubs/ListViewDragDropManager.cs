@@ -10,16 +10,14 @@ namespace WPF.JoshSmith.ServiceProviders.UI
 {
     public class ProcessDropEventArgs<ItemType> : EventArgs
     {
-        public ProcessDropEventArgs(int oldIndex, int newIndex, ItemType dataItem)
+        public ProcessDropEventArgs(int oldIndex, int newIndex)
         {
             OldIndex = oldIndex;
             NewIndex = newIndex;
-            DataItem = dataItem;
         }
 
         public int OldIndex { get; private set; }
         public int NewIndex { get; private set; }
-        public ItemType DataItem { get; private set; }
     }
 
     public class ListViewDragDropManager<ItemType>
@@ -68,7 +66,7 @@ namespace WPF.JoshSmith.ServiceProviders.UI
                 }
                 if (newIndex != _draggedIndex && ProcessDrop != null)
                 {
-                    ProcessDrop(this, new ProcessDropEventArgs<ItemType>(_draggedIndex, newIndex, (ItemType)_listView.Items[_draggedIndex]));
+                    ProcessDrop(this, new ProcessDropEventArgs<ItemType>(_draggedIndex, newIndex));
                 }
             };
         }

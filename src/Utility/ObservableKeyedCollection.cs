@@ -6,7 +6,7 @@ namespace ServeToMe.Utility
 {
     /// <summary>
     /// A keyed collection, looked up by the key that the given function reads from each item,
-    /// that tells bound views of every change.
+    /// that tells bound views of each item added or removed.
     /// </summary>
     public class ObservableKeyedCollection<TKey, TItem> : KeyedCollection<TKey, TItem>, INotifyCollectionChanged
     {
@@ -35,19 +35,6 @@ namespace ServeToMe.Utility
             TItem item = this[index];
             base.RemoveItem(index);
             Notify(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
-        }
-
-        protected override void SetItem(int index, TItem item)
-        {
-            TItem oldItem = this[index];
-            base.SetItem(index, item);
-            Notify(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, oldItem, index));
-        }
-
-        protected override void ClearItems()
-        {
-            base.ClearItems();
-            Notify(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         void Notify(NotifyCollectionChangedEventArgs args)

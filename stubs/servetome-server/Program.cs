@@ -49,7 +49,7 @@ namespace ServeToMe.StandInServer
         }
 
         /// <summary>
-        /// Serves with the active settings laid over the defaults; a port in use is recorded in
+        /// Serves with the active settings laid over the defaults; a failed listen is recorded in
         /// exit_status.xml and nothing is served.
         /// </summary>
         static void Start()
@@ -71,9 +71,9 @@ namespace ServeToMe.StandInServer
                     Stop();
                     Plist.writeXml(new Dictionary<string, object>() {
                         { Status.errorcategory_key(), "system" },
-                        { Status.exitcode_key(), 48L },
+                        { Status.exitcode_key(), error.SocketErrorCode == SocketError.AddressAlreadyInUse ? 48L : error.ErrorCode },
                         { Status.error_key(), error.Message } }, Defaults.ExitStatusPath());
-                    Console.WriteLine("port {0} is in use: {1}", port, error.Message);
+                    Console.WriteLine("port {0} is not served: {1}", port, error.Message);
                     return;
                 }
                 try
@@ -153,6 +153,13 @@ namespace ServeToMe.StandInServer
                 }
                 if (path == "/action/stop" || path == "/action/clear_log" || path == "/action/vacuum_log")
                 {
+                    if (path == "/action/clear_log")
+                    {
+                        foreach (string suffix in new[] { "", "-shm", "-wal" })
+                        {
+                            File.Delete(Defaults.LogFilePath() + suffix);
+                        }
+                    }
                     Respond(stream, "200 OK", "application/xml", PlistXml(new Dictionary<string, object>()));
                     client.Close();
                     if (path == "/action/stop")
@@ -219,8 +226,8 @@ namespace ServeToMe.StandInServer
         }
 
         /// <summary>
-        /// The settings served, this machine's addresses by adapter, and empty registration
-        /// results: there is no Bonjour and no gateway here.
+        /// The settings served, this machine's addresses by adapter, no Bonjour result (nothing is
+        /// registered) and an empty port mapping result: no gateway has answered.
         /// </summary>
         static Dictionary<string, object> StatusDictionary()
         {
@@ -246,7 +253,6 @@ namespace ServeToMe.StandInServer
             {
                 status[Status.ipv6_binding_address_key()] = IPAddress.IPv6Loopback.ToString();
             }
-            status[Status.bonjour_key()] = new Dictionary<string, object>();
             status[Status.portmapping_key()] = new Dictionary<string, object>();
             return status;
         }

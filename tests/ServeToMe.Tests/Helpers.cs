@@ -91,7 +91,7 @@ namespace ServeToMe.Tests
             process.OutputDataReceived += (sender, e) => { lock (output) output.Add(e.Data); };
             process.Start();
             process.BeginOutputReadLine();
-            if (!WaitForOutput("serving") && !WaitForOutput("in use")) throw new Exception("the stand-in server did not start");
+            if (!WaitForOutput("serving") && !WaitForOutput("not served")) throw new Exception("the stand-in server did not start");
         }
 
         public bool WaitForOutput(string text)
