@@ -168,9 +168,10 @@ namespace ServeToMe.Diagnostics
                                         Properties.Resources.STMSupportURLServerTestsResponding,
                 delegate(DiagnosticView view)
                 {
-                    // The local server is probed at its root path. A 10-second read/write timeout
-                    // limits how long a silent server can stall the chain.
+                    // The local server is probed at its root path. A 10-second response and
+                    // read/write timeout limits how long a silent server can stall the chain.
                     var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(GlobalParent.Instance.ServerProxy.UrlForConnectionWithPath(""));
+                    request.Timeout = 10 * 1000;
                     request.ReadWriteTimeout = 10 * 1000;
 
                     string response = null;
@@ -405,6 +406,7 @@ namespace ServeToMe.Diagnostics
                                                                     + String.Format("?port={0}", externalPort));
                     // The remote service connects back to this machine before it answers, so the
                     // timeout is 30 seconds, longer than the local 10.
+                    request.Timeout = 30 * 1000;
                     request.ReadWriteTimeout = 30 * 1000;
 
                     string response = null;
