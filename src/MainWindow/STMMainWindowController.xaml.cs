@@ -305,7 +305,7 @@ namespace ServeToMe.MainWindow {
             // item, or the hostname item when no interface produced addresses. It is skipped when
             // the list is empty and the hostname item is absent, since indexing Count - 1 would
             // throw.
-            if (this.localAddressPopup.SelectedItem == null) {
+            if (this.localAddressPopup.SelectedItem == null && this.localAddressPopup.Items.Count > 0) {
                 this.localAddressPopup.SelectedItem = this.localAddressPopup.Items[this.localAddressPopup.Items.Count - 1];
             }
 
