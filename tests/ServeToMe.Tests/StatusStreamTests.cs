@@ -40,10 +40,14 @@ namespace ServeToMe.Tests
         }
 
         /// <summary>
-        /// The counts of the statuses read, and the error the connection ended with.
+        /// The counts of the statuses read, and the error the connection ended with. With a verb,
+        /// that action is sent instead, and the peer keeps the connection open past the timeout.
         /// </summary>
-        static Tuple<List<long>, Exception> Read(params string[] parts)
+        static Tuple<List<long>, Exception> Read(string verb, params string[] parts)
         {
+            List<long> counts = new List<long>();
+            Exception ended = null;
+            bool done = false;
             TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
             peer.Start();
             Thread answer = new Thread(() =>
@@ -58,20 +62,24 @@ namespace ServeToMe.Tests
                         stream.Write(bytes, 0, bytes.Length);
                         Thread.Sleep(200);
                     }
-                    Thread.Sleep(500);
+                    SpinWait.SpinUntil(() => done, verb == null ? 500 : 15000);
                 }
             });
             answer.Start();
-            List<long> counts = new List<long>();
-            Exception ended = null;
-            bool done = false;
             UiContext.Run(() =>
             {
                 QuietProxy proxy = new QuietProxy();
                 proxy.Settings = new Settings(new Dictionary<string, object>() { { "port", (long)((IPEndPoint)peer.LocalEndpoint).Port } });
-                new Server.Connection.Status(proxy,
-                    (connection, status) => counts.Add((long)status["count"]),
-                    (connection, error) => { ended = error; done = true; });
+                Server.Connection.Connection.CompletionHandler handler = (connection, error) => { ended = error; done = true; };
+                if (verb == null)
+                {
+                    new Server.Connection.Status(proxy, (connection, status) => counts.Add((long)status["count"]), handler);
+                }
+                else
+                {
+                    // Action is internal to the app, so the test makes it through reflection.
+                    Activator.CreateInstance(typeof(ServerProxy).Assembly.GetType("ServeToMe.Server.Connection.Action"), proxy, verb, handler);
+                }
             });
             Assert.True(UiContext.WaitFor(() => done));
             answer.Join();
@@ -82,22 +90,35 @@ namespace ServeToMe.Tests
         [Fact]
         public void SeveralPlistsInOneChunkEachReachTheHandlerOnce()
         {
-            Assert.Equal(new List<long>() { 1, 2 }, Read(Head + Chunk(Plist(1) + Plist(2))).Item1);
+            Assert.Equal(new List<long>() { 1, 2 }, Read(null, Head + Chunk(Plist(1) + Plist(2))).Item1);
         }
 
         [Fact]
         public void APlistSplitOverChunksReachesTheHandlerOnce()
         {
             string plist = Plist(7);
-            Tuple<List<long>, Exception> read = Read(Head + Chunk(plist.Substring(0, 40)), Chunk(plist.Substring(40)) + Chunk(Plist(8)));
+            Tuple<List<long>, Exception> read = Read(null, Head + Chunk(plist.Substring(0, 40)), Chunk(plist.Substring(40)) + Chunk(Plist(8)));
             Assert.Equal(new List<long>() { 7, 8 }, read.Item1);
             Assert.Null(read.Item2);
         }
 
         [Fact]
+        public void APlistThatDoesNotParseIsDroppedAndTheNextIsRead()
+        {
+            string broken = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>count</key></plist>\n";
+            Assert.Equal(new List<long>() { 2 }, Read(null, Head + Chunk(broken), Chunk(Plist(2))).Item1);
+        }
+
+        [Fact]
+        public void AnActionWithAnEmptyBodyCompletesOnAKeptConnection()
+        {
+            Assert.Null(Read("stop", "HTTP/1.1 200 OK\r\nContent-Length: 0\r\n\r\n").Item2);
+        }
+
+        [Fact]
         public void AWrongStatusLineReachesTheErrorHandler()
         {
-            Tuple<List<long>, Exception> read = Read("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n" + Chunk(Plist(1)));
+            Tuple<List<long>, Exception> read = Read(null, "HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n" + Chunk(Plist(1)));
             Assert.Empty(read.Item1);
             Assert.IsType<System.IO.InvalidDataException>(read.Item2);
         }

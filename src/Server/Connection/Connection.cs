@@ -286,7 +286,8 @@ namespace ServeToMe.Server.Connection
 								ParseResponseHeaders(headersString);
 								// now parse rest of response out of _buffer
 								_incoming.SetLength(0);
-								if (copyCount > 0)
+								// An empty Content-Length body is complete with the headers.
+								if (copyCount > 0 || (!_chunked && _pendingChunkSize == 0))
 								{
 									_incoming.Write(_buffer, 0, copyCount);
 									PerformAction(ParseStream());
@@ -422,7 +423,9 @@ namespace ServeToMe.Server.Connection
 				_incoming.SetLength(_pendingChunkSize - 2); // two pad bytes
 				_pendingChunkSize = 0;
 				DesiredFurtherAction action = DataReceived(_incoming);
-				_incoming.SetLength(0);
+				// The chunk stays in the stream when the subclass hands it on to DataComplete.
+				if (action != DesiredFurtherAction.DataCompleteWithCurrentChunk)
+					_incoming.SetLength(0);
 				// When the subclass ends the reply, any parked bytes are discarded.
 				if (extra == 0
 				    || action == DesiredFurtherAction.DataCompleteWithCurrentChunk
@@ -449,8 +452,8 @@ namespace ServeToMe.Server.Connection
 						long count = _incoming.Position;
 						// chunkDataLength is in hex in US-ASCII
 						_incoming.Position = 0;
-						// count - 2 skips the CRLF. Only lowercase hex digits are accepted, so
-						// "1a\r\n" gives 26, while uppercase digits or chunk extensions throw.
+						// count - 2 skips the CRLF. Hex digits of either case are accepted, so
+						// "1a\r\n" and "1A\r\n" give 26, while chunk extensions throw.
 						for (int i = 0; i < count - 2; i++)
 						{
 							int b = _incoming.ReadByte();
@@ -465,6 +468,11 @@ namespace ServeToMe.Server.Connection
 							{
 								_pendingChunkSize <<= 4;
 								_pendingChunkSize += (int)(10 + (b - (byte)'a'));
+							}
+							else if (b >= (byte)'A' && b <= (byte)'F')
+							{
+								_pendingChunkSize <<= 4;
+								_pendingChunkSize += (int)(10 + (b - (byte)'A'));
 							}
 							else
 								throw new System.IO.InvalidDataException();

@@ -22,16 +22,17 @@ namespace ServeToMe.Server.Connection
 		/// </summary>
 		protected override void DataComplete(System.IO.Stream currentChunk)
 		{
+			Exception error = null;
 			try
 			{
 				currentChunk.Seek(0, System.IO.SeekOrigin.Begin);
 				Result = (Dictionary<string, object>)Plist.readPlist(currentChunk, plistType.Auto);
-				Handler(this, null);
 			}
 			catch (Exception ex)
 			{
-				Handler(this, ex);
+				error = ex;
 			}
+			Handler(this, error);
 		}
 	}
 

@@ -55,13 +55,14 @@ namespace ServeToMe.Server.Connection
 			long found = BoyerMooreHorspool.Search(_plist, patternBytes, 0);
 			if (found != -1)
 			{
+				Dictionary<string, object> results = null;
 				try
 				{
 					// ok the plist is complete, let's parse it!
 					byte[] plistData = new byte[found + patternBytes.Length];
 					_plist.Seek(0, System.IO.SeekOrigin.Begin);
 					_plist.Read(plistData, 0, plistData.Length);
-					Dictionary<string, object> results = (Dictionary<string, object>)Plist.readPlist(plistData);
+					results = (Dictionary<string, object>)Plist.readPlist(plistData);
 					// move back other data
 					if ((_plist.Length - (found + patternBytes.Length)) > 0)
 					{
@@ -85,7 +86,16 @@ namespace ServeToMe.Server.Connection
 					// bail if the plist is unreasonably large
 					if (_plist.Length > 64 << 20)
 						return DesiredFurtherAction.EndConnectionWithNullResult;
-					// otherwise keep adding to the plist until we have reasonable data
+					// A plist that does not parse is dropped, so the updates after it are still read.
+					if (results == null)
+					{
+						byte[] moveData = new byte[_plist.Length - (found + patternBytes.Length)];
+						_plist.Seek(found + patternBytes.Length, System.IO.SeekOrigin.Begin);
+						_plist.Read(moveData, 0, moveData.Length);
+						_plist.SetLength(0);
+						_plist.Write(moveData, 0, moveData.Length);
+						return DataReceived(new System.IO.MemoryStream());
+					}
 				}
 			}
 			return DesiredFurtherAction.ContinueReadingWithTimeout;

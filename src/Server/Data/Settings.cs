@@ -364,7 +364,7 @@ namespace ServeToMe.Server.Data {
             NotifyPropertyChanged("port");
             NotifyPropertyChanged("use_upnp");
             NotifyPropertyChanged("assumed_external_port");
-            NotifyPropertyChanged("portMapping");
+            NotifyPropertyChanged("PortMapping");
             NotifyPropertyChanged("max_log_entries");
             NotifyPropertyChanged("max_video_lines");
             NotifyPropertyChanged("cache_folder_contents");
@@ -734,7 +734,7 @@ namespace ServeToMe.Server.Data {
                 _use_upnp = value;
                 NotifyPropertyChanged("Changed");
                 NotifyPropertyChanged("use_upnp");
-                NotifyPropertyChanged("portMapping");
+                NotifyPropertyChanged("PortMapping");
             }
         }
 
@@ -781,7 +781,7 @@ namespace ServeToMe.Server.Data {
                 }
                 NotifyPropertyChanged("Changed");
                 NotifyPropertyChanged("assumed_external_port");
-                NotifyPropertyChanged("portMapping");
+                NotifyPropertyChanged("PortMapping");
             }
         }
 
