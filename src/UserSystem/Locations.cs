@@ -13,10 +13,10 @@ namespace ServeToMe.UserSystem
     class Locations
     {
         /// <summary>
-        /// Captures exactly four alphanumeric characters after a backslash-u; the callback parses
-        /// them as hex, so a non-hex letter there makes int.Parse throw.
+        /// Captures the four hex digits of a backslash-u escape. A backslash-u whose backslash is
+        /// itself escaped, as in a path under C:\\users, is no escape and is left alone.
         /// </summary>
-        static Regex _regex = new Regex(@"\\u(?<Value>[a-zA-Z0-9]{4})", RegexOptions.Compiled);
+        static Regex _regex = new Regex(@"(?<=(^|[^\\])(\\\\)*)\\u(?<Value>[a-fA-F0-9]{4})", RegexOptions.Compiled);
         static string JsonUnicodeDeescape(string value)
         {
             

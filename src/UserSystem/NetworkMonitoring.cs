@@ -46,12 +46,14 @@ namespace ServeToMe.UserSystem
 
             // The map is replaced on every address change, so a saved name can stop being present;
             // falling back to localhost keeps URL building working.
-            if (!NetworkInterfacesByAdapterName.ContainsKey(interfaceName))
+            // The map is read once, so an address change cannot swap it between the lookups.
+            var networkInterfaces = NetworkInterfacesByAdapterName;
+            if (!networkInterfaces.ContainsKey(interfaceName))
             {
                 return "localhost";
             }
 
-            NetworkInterface networkInterface = NetworkInterfacesByAdapterName[interfaceName];
+            NetworkInterface networkInterface = networkInterfaces[interfaceName];
 
             if (networkInterface.IPv4Address != null)
             {
@@ -73,12 +75,13 @@ namespace ServeToMe.UserSystem
                 return null;
             }
 
-            if (!NetworkInterfacesByAdapterName.ContainsKey(interfaceName))
+            var networkInterfaces = NetworkInterfacesByAdapterName;
+            if (!networkInterfaces.ContainsKey(interfaceName))
             {
                 return null;
             }
 
-            return NetworkInterfacesByAdapterName[interfaceName].BsdName;
+            return networkInterfaces[interfaceName].BsdName;
         }
 
         public List<NetworkInterface> AllInterfaceAddresses
@@ -103,11 +106,12 @@ namespace ServeToMe.UserSystem
         public List<NetworkInterface>  NetworkInterfacesForNames(List<string> interfaceNames)
         {
             List<NetworkInterface> interfaces = new List<NetworkInterface>();
+            var networkInterfaces = NetworkInterfacesByAdapterName;
             foreach (String interfaceName in interfaceNames)
             {
-                if (NetworkInterfacesByAdapterName.ContainsKey(interfaceName))
+                if (networkInterfaces.ContainsKey(interfaceName))
                 {
-                    interfaces.Add(NetworkInterfacesByAdapterName[interfaceName]);
+                    interfaces.Add(networkInterfaces[interfaceName]);
                 }
             }
             return interfaces;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using ServeToMe.Server.Data;
 using ServeToMe.Server.Proxy;
 using Xunit;
@@ -36,6 +38,21 @@ namespace ServeToMe.Tests
                 "folder Videos Folder " + Path.Combine(home, "Videos"),
                 "folder Pictures Folder " + Path.Combine(home, "Pictures"),
                 "itunes iTunes Library " + Path.Combine(home, "Music", "iTunes\\iTunes Library.xml") }, shared);
+        }
+
+        [Fact]
+        public void OldSettingsFoldersTakeOnlyUnescapedBackslashUAsUnicode()
+        {
+            // The parse itself cannot run here: its lambdas share a class with the WPF progress
+            // window's, so the test reads the escape rule it applies.
+            Type locations = typeof(GlobalParent).Assembly.GetType("ServeToMe.UserSystem.Locations");
+            Regex escapes = (Regex)locations.GetField("_regex", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            List<string> values = new List<string>();
+            foreach (Match match in escapes.Matches(@"[""C:\\Users\\ulrich\\Music"",""D:\\Caf\u00e9""]"))
+            {
+                values.Add(match.Groups["Value"].Value);
+            }
+            Assert.Equal(new List<string>() { "00e9" }, values);
         }
     }
 }
