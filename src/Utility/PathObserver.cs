@@ -59,13 +59,14 @@ namespace ServeToMe.Utility
         }
 
         /// <summary>
-        /// Drops the reference to the child without disposing it, so the child keeps its
-        /// subscription.
+        /// Disposes the child too, so no segment of the path stays subscribed.
         /// </summary>
         public void Dispose()
         {
             if (target != null)
                 target.PropertyChanged -= handler;
+            if (childObserver != null)
+                childObserver.Dispose();
             handler = null;
             target = null;
             childObserver = null;

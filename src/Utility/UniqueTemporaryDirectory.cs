@@ -16,6 +16,9 @@ namespace ServeToMe.Utility
            IntPtr lpSecurityAttributes,
            IntPtr hTransaction);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
+
         [ComImport]
         [Guid("79427A2B-F895-40e0-BE79-B57DC82ED231")]
         [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
@@ -42,8 +45,7 @@ namespace ServeToMe.Utility
                         (IKernelTransaction)TransactionInterop.GetDtcTransaction(Transaction.Current);
                     IntPtr txHandle;
                     ktx.GetHandle(out txHandle);
-                    // When the name exists, the same path is retried, since it is not regenerated
-                    // inside this loop.
+                    // When the name exists, a new random name is tried.
                     while (!CreateDirectoryTransacted(null, path, IntPtr.Zero, txHandle))
                     {
                         int errorHRCode = Marshal.GetLastWin32Error();
@@ -51,14 +53,17 @@ namespace ServeToMe.Utility
                         {
                             throw new Win32Exception(errorHRCode);
                         }
+                        path = Path.Combine(parentDirectory, prefix + Path.GetRandomFileName());
                     }
+                    CloseHandle(txHandle);
+                    Marshal.ReleaseComObject(ktx);
                     scope.Complete();
                 }
             }
             catch
             {
-                // Loops until a fresh random name is created; errors from CreateDirectory just
-                // lead to another attempt.
+                // Loops until a fresh random name is created. An error from CreateDirectory leads
+                // to another attempt only when the name was taken meanwhile; any other is thrown.
                 while (true)
                 {
                     path = Path.Combine(parentDirectory, prefix + Path.GetRandomFileName());
@@ -70,7 +75,11 @@ namespace ServeToMe.Utility
                             Directory.CreateDirectory(path);
                             break;
                         }
-                        catch { }
+                        catch
+                        {
+                            if (!File.Exists(path) && !Directory.Exists(path))
+                                throw;
+                        }
                     }
                 }
             }

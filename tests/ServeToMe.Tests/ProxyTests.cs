@@ -192,15 +192,19 @@ namespace ServeToMe.Tests
         }
 
         [Fact]
-        public void PathObserverFollowsEachStepOfADottedPath()
+        public void PathObserverFollowsEachStepOfADottedPathUntilDisposed()
         {
             int calls = 0;
+            int disposedCalls = 0;
             UiContext.Run(() =>
             {
                 new PathObserver(GlobalParent.Instance, "ServerProxy.Settings", () => calls++);
                 Proxy.Settings = new Settings(null);
+                new PathObserver(GlobalParent.Instance, "ServerProxy.Settings.port", () => disposedCalls++).Dispose();
+                Proxy.Settings.port = 4242;
             });
             Assert.Equal(1, calls);
+            Assert.Equal(0, disposedCalls);
         }
     }
 }
