@@ -126,6 +126,9 @@ namespace ServeToMe.Log
 			
 			if (db == null) {
 				App.PostOnUISyncContext((object state2) => {
+					if (refreshTimer != null) {
+						refreshTimer.Dispose();
+					}
 					refreshTimer = new Utility.SingleFireTimer(5, Refresh);
 					refreshTimer.Start();
 				});
@@ -144,6 +147,9 @@ namespace ServeToMe.Log
 			} catch (Exception err) { // Probably the file has zero bytes.
 				App.PostOnUISyncContext((object state2) => {
 					CurrentData = new List<Row>();
+					if (refreshTimer != null) {
+						refreshTimer.Dispose();
+					}
 					refreshTimer = new Utility.SingleFireTimer(5, Refresh);
 					refreshTimer.Start();
 				});
@@ -204,12 +210,18 @@ namespace ServeToMe.Log
 						}
 					}
 				} catch (Exception err) {
+					// The next poll queries again, since these rows were not all read.
+					lastRefreshDate = 0;
 				}
 				
 				GC.Collect();
 				
 				App.PostOnUISyncContext((object state2) => {
 					CurrentData = newData;
+					// A refresh queued before this one may have armed a timer already.
+					if (refreshTimer != null) {
+						refreshTimer.Dispose();
+					}
 					refreshTimer = new Utility.SingleFireTimer(5, Refresh);
 					refreshTimer.Start();
 				});
@@ -305,10 +317,11 @@ namespace ServeToMe.Log
 
 			Nullable<bool> result = dlg.ShowDialog();
 			if (result == true) {
-				if (dlg.FileName.EndsWith(".zip")) {
+				if (dlg.FileName.EndsWith(".zip", StringComparison.OrdinalIgnoreCase)) {
 					string containingFolder = Utility.UniqueTemporaryDirectory.NewPath("ServeToMeLogFile");
-					Utility.FileZipper zipper = new Utility.FileZipper(dlg.FileName, FileMode.Open);
-					zipper.Expand(containingFolder);
+					using (Utility.FileZipper zipper = new Utility.FileZipper(dlg.FileName, FileMode.Open)) {
+						zipper.Expand(containingFolder);
+					}
 					// Only the log database is opened from the expanded folder, found by the same
 					// file name it has on the server. The metadata file is left unused.
 					OpenLogFile(System.IO.Path.Combine(containingFolder, System.IO.Path.GetFileName(Server.Proxy.Defaults.LogFilePath())));
@@ -338,7 +351,9 @@ namespace ServeToMe.Log
 				// The connection has to be closed before its file and its -shm and -wal companions
 				// can be deleted. Deletions that fail are ignored, and the file is then reopened
 				// at the same path.
-				db.Close();
+				if (db != null) {
+					db.Close();
+				}
 				db = null;
 				
 				foreach (string suffix in SqliteDatabaseSuffixes()) {
@@ -377,6 +392,11 @@ namespace ServeToMe.Log
 		{
 			refreshTimer.Dispose();
 			refreshTimer = null;
+			// Closing the connection releases the database file.
+			if (db != null) {
+				db.Close();
+				db = null;
+			}
 		}
 		
 		private class Row
