@@ -62,8 +62,7 @@ namespace ServeToMe.Server.Connection
 					byte[] plistData = new byte[found + patternBytes.Length];
 					_plist.Seek(0, System.IO.SeekOrigin.Begin);
 					_plist.Read(plistData, 0, plistData.Length);
-					results = (Dictionary<string, object>)Plist.readPlist(plistData);
-					// move back other data
+					// move back other data, so a plist that does not parse is dropped too
 					if ((_plist.Length - (found + patternBytes.Length)) > 0)
 					{
 						byte[] moveData = new byte[_plist.Length - (found + patternBytes.Length)];
@@ -74,6 +73,7 @@ namespace ServeToMe.Server.Connection
 					}
 					else
 						_plist.SetLength(0);
+					results = (Dictionary<string, object>)Plist.readPlist(plistData);
 					StatusHandler(this, results);
 					// A chunk can hold more than one plist; each complete one goes on.
 					if (BoyerMooreHorspool.Search(_plist, patternBytes, 0) != -1)
@@ -86,16 +86,9 @@ namespace ServeToMe.Server.Connection
 					// bail if the plist is unreasonably large
 					if (_plist.Length > 64 << 20)
 						return DesiredFurtherAction.EndConnectionWithNullResult;
-					// A plist that does not parse is dropped, so the updates after it are still read.
+					// After a plist that does not parse, the updates behind it are still read.
 					if (results == null)
-					{
-						byte[] moveData = new byte[_plist.Length - (found + patternBytes.Length)];
-						_plist.Seek(found + patternBytes.Length, System.IO.SeekOrigin.Begin);
-						_plist.Read(moveData, 0, moveData.Length);
-						_plist.SetLength(0);
-						_plist.Write(moveData, 0, moveData.Length);
 						return DataReceived(new System.IO.MemoryStream());
-					}
 				}
 			}
 			return DesiredFurtherAction.ContinueReadingWithTimeout;
