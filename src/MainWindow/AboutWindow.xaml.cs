@@ -54,7 +54,7 @@ namespace ServeToMe.MainWindow
 			
 			// Hyperlinks in loaded RTF do nothing by themselves, so they are hooked here after
 			// loading.
-			Utility.FlowDocumentLinkHander.SubscribeToAllHyperlinks(credits.Document);
+			Utility.FlowDocumentLinkHandler.SubscribeToAllHyperlinks(credits.Document);
 		}
 	}
 }

@@ -7,7 +7,7 @@ using System.Windows.Navigation;
 
 namespace ServeToMe.Utility
 {
-    class FlowDocumentLinkHander
+    class FlowDocumentLinkHandler
     {
         public static void SubscribeToAllHyperlinks(FlowDocument flowDocument)
         {
