@@ -46,10 +46,10 @@ namespace ServeToMe.Log
 		private string sqlitePath;
 		private SQLiteConnection db;
 		/// <summary>
-		/// This holds the highest rowid seen, not a date. A timer-driven refresh is skipped while
-		/// no row newer than this exists.
+		/// The highest rowid seen. A timer-driven refresh is skipped while no row newer than this
+		/// exists.
 		/// </summary>
-		private ulong lastRefreshDate = 0;
+		private ulong lastRefreshRowId = 0;
 		private Utility.SingleFireTimer refreshTimer = null;
 		/// <summary>
 		/// This is an SQL column name pasted into the ORDER BY clause, so it must stay one of the
@@ -135,12 +135,12 @@ namespace ServeToMe.Log
 				return;
 			}
 			
-			ulong newfetched = 0;
+			ulong newestRowId = 0;
 			try {
-				using (SQLiteCommand newfetchedCommand = new SQLiteCommand("SELECT rowid FROM entries ORDER BY rowid DESC LIMIT 1", db)) {
-					using (SQLiteDataReader newfetchedReader = newfetchedCommand.ExecuteReader()) {
-						while (newfetchedReader.Read()) {
-							newfetched = Convert.ToUInt64(newfetchedReader.GetValue(0));
+				using (SQLiteCommand newestRowIdCommand = new SQLiteCommand("SELECT rowid FROM entries ORDER BY rowid DESC LIMIT 1", db)) {
+					using (SQLiteDataReader newestRowIdReader = newestRowIdCommand.ExecuteReader()) {
+						while (newestRowIdReader.Read()) {
+							newestRowId = Convert.ToUInt64(newestRowIdReader.GetValue(0));
 						}
 					}
 				}
@@ -158,14 +158,14 @@ namespace ServeToMe.Log
 			
 			// For example, if the last rowid was 120 and is still 120, only the timer is
 			// rescheduled. An empty table (0) always requeries.
-			if (source != null && newfetched > 0 && newfetched <= lastRefreshDate) {
+			if (source != null && newestRowId > 0 && newestRowId <= lastRefreshRowId) {
 				App.PostOnUISyncContext((object state2) => {
 					refreshTimer = new Utility.SingleFireTimer(5, Refresh);
 					refreshTimer.Start();
 				});
 				return;
 			}
-			lastRefreshDate = newfetched;
+			lastRefreshRowId = newestRowId;
 			
 			ThreadPool.QueueUserWorkItem(new WaitCallback(state => {
 				List<Row> newData = new List<Row>();
@@ -193,10 +193,10 @@ namespace ServeToMe.Log
 						using (SQLiteDataReader reader = command.ExecuteReader()) {
 							while (reader.Read()) {
 								Row row = new Row();
-								ulong order = Convert.ToUInt64(reader.GetValue(0));
+								ulong microseconds = Convert.ToUInt64(reader.GetValue(0));
 								// Timestamps are microseconds since the Unix epoch, for example
 								// 1500000000000000 gives 2017-07-14T02:40:00.
-								DateTime timestamp = unixEpoch.AddSeconds(order / 1000000.0);
+								DateTime timestamp = unixEpoch.AddSeconds(microseconds / 1000000.0);
 								row.timestamp = timestamp.ToString("o");
 								row.level = reader.GetValue(1).ToString();
 								row.context = Convert.ToUInt32(reader.GetValue(2)).ToString();
@@ -211,7 +211,7 @@ namespace ServeToMe.Log
 					}
 				} catch (Exception err) {
 					// The next poll queries again, since these rows were not all read.
-					lastRefreshDate = 0;
+					lastRefreshRowId = 0;
 				}
 				
 				GC.Collect();

@@ -71,13 +71,13 @@ namespace ServeToMe.MainWindow
 			string selectedAdapterID = GlobalParent.Instance.ServerProxy.Settings.adapter_interface_name;
 			ComboBoxItem selectedItem = (selectedAdapterID == "") ? allItem : null;
 			
-			foreach (NetworkInterface interfac in interfaces)
+			foreach (NetworkInterface networkInterface in interfaces)
 			{
 				ComboBoxItem item = new ComboBoxItem ();
-				item.Content = interfac.DisplayName;
-				item.Tag = interfac.BsdName;
+				item.Content = networkInterface.DisplayName;
+				item.Tag = networkInterface.BsdName;
 				
-				if (selectedAdapterID == interfac.BsdName)
+				if (selectedAdapterID == networkInterface.BsdName)
 				{
 					selectedItem = item;
 				}

@@ -43,12 +43,12 @@ namespace ServeToMe.MainWindow {
             // Comparison by each adapter's interface index, ascending. A name missing from the
             // cache, or an index that is not numeric, throws; the catch then treats the pair as
             // equal instead of failing the whole sort.
-            mutableCollection.Sort((object1, object2) =>
+            mutableCollection.Sort((firstName, secondName) =>
                 {
                     int result;
                     try {
-                        result = Convert.ToInt32(cache[object1].InterfaceIndex);
-                        result = result.CompareTo(Convert.ToInt32(cache[object2].InterfaceIndex));
+                        result = Convert.ToInt32(cache[firstName].InterfaceIndex);
+                        result = result.CompareTo(Convert.ToInt32(cache[secondName].InterfaceIndex));
                     } catch {
                         result = 0;
                     }

@@ -110,8 +110,8 @@ namespace ServeToMe.UserSystem
                             {
                                 // Copies the loop variable so each posted lambda adds its own
                                 // folder.
-                                var folderForLamba = folder;
-                                App.PostOnUISyncContext(p => GlobalParent.Instance.ServerProxy.Settings.AddFolder(folderForLamba));                                
+                                var folderForLambda = folder;
+                                App.PostOnUISyncContext(p => GlobalParent.Instance.ServerProxy.Settings.AddFolder(folderForLambda));                                
                                 shouldReturn = true;
                             }                        
                         }
@@ -231,35 +231,35 @@ namespace ServeToMe.UserSystem
             }
             
             
-            var item1 = MusicFolderLocation();
-            if (item1 != null)
+            var musicFolder = MusicFolderLocation();
+            if (musicFolder != null)
             {
-                var name = String.Format(STMUserLocations.___Folder, Path.GetFileNameWithoutExtension(item1));
-                GlobalParent.Instance.ServerProxy.Settings.AddFolder(item1, nameToUseInBrowseList: name);
+                var name = String.Format(STMUserLocations.___Folder, Path.GetFileNameWithoutExtension(musicFolder));
+                GlobalParent.Instance.ServerProxy.Settings.AddFolder(musicFolder, nameToUseInBrowseList: name);
             }
 
-            var item2 = MoviesFolderLocation();
-            if (item2 != null)
+            var moviesFolder = MoviesFolderLocation();
+            if (moviesFolder != null)
             {
-                var name = String.Format(STMUserLocations.___Folder, Path.GetFileNameWithoutExtension(item2));
-                GlobalParent.Instance.ServerProxy.Settings.AddFolder(item2, nameToUseInBrowseList: name);
+                var name = String.Format(STMUserLocations.___Folder, Path.GetFileNameWithoutExtension(moviesFolder));
+                GlobalParent.Instance.ServerProxy.Settings.AddFolder(moviesFolder, nameToUseInBrowseList: name);
             }
             
-            var item3 = PhotosFolderLocation();
-            if (item3 != null)
+            var photosFolder = PhotosFolderLocation();
+            if (photosFolder != null)
             {
-                var name = String.Format(STMUserLocations.___Folder, Path.GetFileNameWithoutExtension(item3));
-                GlobalParent.Instance.ServerProxy.Settings.AddFolder(item3, nameToUseInBrowseList: name);
+                var name = String.Format(STMUserLocations.___Folder, Path.GetFileNameWithoutExtension(photosFolder));
+                GlobalParent.Instance.ServerProxy.Settings.AddFolder(photosFolder, nameToUseInBrowseList: name);
             }
 
             
             // The library is only looked for under the music folder found above; no music folder
             // means no library.
-            var item = iTunesLibraryLocation(item1);
-            if (item != null)
+            var iTunesLibrary = iTunesLibraryLocation(musicFolder);
+            if (iTunesLibrary != null)
             {
-                var name = String.Format(STMUserLocations.___Library, Path.GetFileName(Path.GetDirectoryName(item)));               
-                 GlobalParent.Instance.ServerProxy.Settings.AddITunesLibrary(item, name);
+                var name = String.Format(STMUserLocations.___Library, Path.GetFileName(Path.GetDirectoryName(iTunesLibrary)));               
+                 GlobalParent.Instance.ServerProxy.Settings.AddITunesLibrary(iTunesLibrary, name);
             }
         }
     }

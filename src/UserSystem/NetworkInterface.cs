@@ -64,7 +64,7 @@ namespace ServeToMe.UserSystem
             IsActive = n.OperationalStatus == OperationalStatus.Up;
             LocalizedName = n.Name;
 
-            HardwardAddress = n.GetPhysicalAddress().ToString();
+            HardwareAddress = n.GetPhysicalAddress().ToString();
 
             foreach (var unicast in n.GetIPProperties().UnicastAddresses)
             {
@@ -126,7 +126,7 @@ namespace ServeToMe.UserSystem
 
         public string IPv6RouterAddress { get; private set; }
 
-        public string HardwardAddress { get; private set; }
+        public string HardwareAddress { get; private set; }
 
         public string BsdName { get; private set; }
 
@@ -167,7 +167,7 @@ namespace ServeToMe.UserSystem
 
         public override string ToString()
         {
-            return string.Format("<NetworkInterface: localizedName={0}, interfaceIndex={1}, bsdName={2}, interfaceType={3}, hardwareAddress={4}, ipv4Address={5}, ipv4Subnet={6}, ipv4RouterAddress={7}, ipv6Address={8}, ipv6RouterAddress={9}, IsActive={10}", LocalizedName, InterfaceIndex, BsdName, InterfaceType, HardwardAddress, IPv4Address, IPv4Subnet, IPv4RouterAddress, IPv6Address, IPv6RouterAddress, IsActive);
+            return string.Format("<NetworkInterface: localizedName={0}, interfaceIndex={1}, bsdName={2}, interfaceType={3}, hardwareAddress={4}, ipv4Address={5}, ipv4Subnet={6}, ipv4RouterAddress={7}, ipv6Address={8}, ipv6RouterAddress={9}, IsActive={10}", LocalizedName, InterfaceIndex, BsdName, InterfaceType, HardwareAddress, IPv4Address, IPv4Subnet, IPv4RouterAddress, IPv6Address, IPv6RouterAddress, IsActive);
         }
 
         static string BsdNameFromGUIDString(string guidString)

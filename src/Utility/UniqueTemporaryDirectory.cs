@@ -48,10 +48,10 @@ namespace ServeToMe.Utility
                     // When the name exists, a new random name is tried.
                     while (!CreateDirectoryTransacted(null, path, IntPtr.Zero, txHandle))
                     {
-                        int errorHRCode = Marshal.GetLastWin32Error();
-                        if (errorHRCode != ERROR_ALREADY_EXISTS)
+                        int errorCode = Marshal.GetLastWin32Error();
+                        if (errorCode != ERROR_ALREADY_EXISTS)
                         {
-                            throw new Win32Exception(errorHRCode);
+                            throw new Win32Exception(errorCode);
                         }
                         path = Path.Combine(parentDirectory, prefix + Path.GetRandomFileName());
                     }

@@ -253,20 +253,20 @@ namespace ServeToMe.Server.Connection
 				// performActions may end the connection, which disposes us
 				try
 				{
-					int destIndex = ((System.IO.Stream)asyncResult.AsyncState).EndRead(asyncResult);
-					if (destIndex == 0)
+					int bytesRead = ((System.IO.Stream)asyncResult.AsyncState).EndRead(asyncResult);
+					if (bytesRead == 0)
 						throw new System.IO.InvalidDataException();
 					// New bytes are appended, then the whole accumulated reply is rescanned from
 					// the start for the blank line.
 					_incoming.Position = _incoming.Length;
-					_incoming.Write(_buffer, 0, destIndex);
+					_incoming.Write(_buffer, 0, bytesRead);
 					_incoming.Position = 0;
 					// process response headers
 					byte[] headersEnd = new byte[4] { 0x0d, 0x0a, 0x0d, 0x0a };
 					int endIndex = 0;
-					for (int newValue = _incoming.ReadByte(); newValue != -1; newValue = _incoming.ReadByte())
+					for (int nextByte = _incoming.ReadByte(); nextByte != -1; nextByte = _incoming.ReadByte())
 					{
-						if ((byte)newValue == headersEnd[endIndex])
+						if ((byte)nextByte == headersEnd[endIndex])
 						{
 							endIndex++;
 							if (endIndex == headersEnd.Length)
@@ -378,16 +378,16 @@ namespace ServeToMe.Server.Connection
 					return; // disposed
 				// performActions may end the connection, which disposes us
 				var stream = (System.IO.Stream)asyncResult.AsyncState;
-				int destIndex = 0;
+				int bytesRead = 0;
 				try
 				{
-					destIndex = stream.EndRead(asyncResult);
+					bytesRead = stream.EndRead(asyncResult);
 					// Zero bytes means the peer closed; this is reported as completion without an
 					// error.
-					if (destIndex != 0)
+					if (bytesRead != 0)
 					{
 						_incoming.Position = _incoming.Length;
-						_incoming.Write(_buffer, 0, destIndex);
+						_incoming.Write(_buffer, 0, bytesRead);
 						PerformAction(ParseStream());
 					}
 					else
@@ -442,9 +442,9 @@ namespace ServeToMe.Server.Connection
 			_incoming.Position = 0;
 			byte[] headersEnd = new byte[2] { 0x0d, 0x0a };
 			int endIndex = 0;
-			for (int newValue = _incoming.ReadByte(); newValue != -1; newValue = _incoming.ReadByte())
+			for (int nextByte = _incoming.ReadByte(); nextByte != -1; nextByte = _incoming.ReadByte())
 			{
-				if ((byte)newValue == headersEnd[endIndex])
+				if ((byte)nextByte == headersEnd[endIndex])
 				{
 					endIndex++;
 					if (endIndex == headersEnd.Length)
