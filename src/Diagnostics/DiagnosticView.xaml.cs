@@ -20,7 +20,7 @@ namespace ServeToMe.Diagnostics
         /// This matches the label grid's fixed 42-pixel height in the XAML.
         /// </summary>
         const double collapsedHeight = 42.0;
-        const double titleHeight = 42.0 + 6.0;
+        const double titleHeight = collapsedHeight + 6.0;
         const double expandedHeight = 165.0;
         
         /// <summary>
@@ -61,7 +61,7 @@ namespace ServeToMe.Diagnostics
             label.Margin = new Thickness(12, label.Margin.Top + 4, label.Margin.Right, label.Margin.Bottom);
 
             desiredHeight = titleHeight;
-            state = (string)(resultIcon.Content);
+            state = (string)resultIcon.Content;
         }
 
         public DiagnosticView(string title, double infoHeight)
@@ -82,7 +82,7 @@ namespace ServeToMe.Diagnostics
             // The label area grows so the message fills the whole given height. For example, 140
             // adds 98 pixels to 42.
             labelContent.Height += (infoHeight - collapsedHeight);
-            state = (string)(resultIcon.Content);
+            state = (string)resultIcon.Content;
         }
 
         public DiagnosticView(string title, string aSupportURL, DiagnosticBlock aBlock)
@@ -95,7 +95,7 @@ namespace ServeToMe.Diagnostics
 
             block = aBlock;
 
-            state = (string)(resultIcon.Content);
+            state = (string)resultIcon.Content;
 
             supportURL = aSupportURL;
         }

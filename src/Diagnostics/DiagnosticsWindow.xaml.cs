@@ -370,7 +370,7 @@ namespace ServeToMe.Diagnostics
 
                     string internalPort = PlistValue<string>.OrDefault(portMappingResult, Status.portmapping_internalport_key());
                     string externalPort = PlistValue<string>.OrDefault(portMappingResult, Status.portmapping_externalport_key());
-                    Int64 ttl = (Int64)PlistValue<Int64>.OrDefault(portMappingResult, Status.portmapping_ttl_key());
+                    Int64 ttl = PlistValue<Int64>.OrDefault(portMappingResult, Status.portmapping_ttl_key());
                     // A mapping that changes the port, or has a TTL of 0, passes only with a
                     // warning. For example, internal 32400 mapped to external 32401 gives a
                     // warning.

@@ -99,7 +99,7 @@ namespace ServeToMe.Log
 			try {
 				db = new SQLiteConnection(string.Format("Data Source={0};", sqlitePath));
 				db.Open();
-			} catch (Exception err) {
+			} catch (Exception) {
 				db = null;
 			}
 			
@@ -144,7 +144,7 @@ namespace ServeToMe.Log
 						}
 					}
 				}
-			} catch (Exception err) { // Probably the file has zero bytes.
+			} catch (Exception) { // Probably the file has zero bytes.
 				App.PostOnUISyncContext((object state2) => {
 					CurrentData = new List<Row>();
 					if (refreshTimer != null) {
@@ -209,7 +209,7 @@ namespace ServeToMe.Log
 							}
 						}
 					}
-				} catch (Exception err) {
+				} catch (Exception) {
 					// The next poll queries again, since these rows were not all read.
 					lastRefreshRowId = 0;
 				}
@@ -361,7 +361,7 @@ namespace ServeToMe.Log
 					if (File.Exists(file)) {
 						try {
 							File.Delete(file);
-						} catch (Exception err) {}
+						} catch (Exception) {}
 					}
 				}
 				

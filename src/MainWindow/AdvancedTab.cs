@@ -293,7 +293,7 @@ namespace ServeToMe.MainWindow
 				{
 					// Rejects non-numeric input and anything outside 0-65535; the setting is
 					// updated only after this passes.
-					ushort test = Convert.ToUInt16 (this.portField.Text);
+					Convert.ToUInt16 (this.portField.Text);
 					this.portField.GetBindingExpression (TextBox.TextProperty).UpdateSource ();
 				}
 			}

@@ -41,14 +41,14 @@ namespace ServeToMe.MainWindow {
             var mutableCollection = new List<string>(collection);
             var cache = ServeToMe.UserSystem.NetworkMonitoring.Instance.NetworkInterfacesByAdapterName;
             // Comparison by each adapter's interface index, ascending. A name missing from the
-            // cache, or an index that is not numeric, throws; the catch then treats the pair as
-            // equal instead of failing the whole sort.
+            // cache throws; the catch then treats the pair as equal instead of failing the whole
+            // sort.
             mutableCollection.Sort((firstName, secondName) =>
                 {
                     int result;
                     try {
-                        result = Convert.ToInt32(cache[firstName].InterfaceIndex);
-                        result = result.CompareTo(Convert.ToInt32(cache[secondName].InterfaceIndex));
+                        result = cache[firstName].InterfaceIndex;
+                        result = result.CompareTo(cache[secondName].InterfaceIndex);
                     } catch {
                         result = 0;
                     }

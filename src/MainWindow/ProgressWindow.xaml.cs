@@ -37,7 +37,7 @@ namespace ServeToMe.MainWindow
 			});
 			try {
 				window.ShowDialog();
-			} catch (InvalidOperationException invalidEx) {
+			} catch (InvalidOperationException) {
 				// The window is probably shown modally already, so just ignore this attempt
 			}
 			if (delegateError != null) {

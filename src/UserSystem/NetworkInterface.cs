@@ -73,7 +73,7 @@ namespace ServeToMe.UserSystem
                     // Keeps only the first address of each family; later ones are ignored.
                     if (IPv4Address == null)
                     {
-                        IPv4Address = (unicast.Address).ToString();
+                        IPv4Address = unicast.Address.ToString();
                         if (unicast.IPv4Mask != null)
                         {
                             IPv4Subnet = unicast.IPv4Mask.ToString();
@@ -84,7 +84,7 @@ namespace ServeToMe.UserSystem
                 {
                     if (IPv6Address == null)
                     {
-                        IPv6Address = (unicast.Address).ToString();
+                        IPv6Address = unicast.Address.ToString();
                         var index = IPv6Address.IndexOf("%");
                         if (index != -1)
                         {
@@ -103,14 +103,14 @@ namespace ServeToMe.UserSystem
                 {
                     if (IPv4RouterAddress == null)
                     {
-                        IPv4RouterAddress = (gateway.Address).ToString();
+                        IPv4RouterAddress = gateway.Address.ToString();
                     }
                 }
                 else if (gateway.Address.AddressFamily == AddressFamily.InterNetworkV6)
                 {
                     if (IPv6RouterAddress == null)
                     {
-                        IPv6RouterAddress = (gateway.Address).ToString();
+                        IPv6RouterAddress = gateway.Address.ToString();
                     }
                 }
             }
@@ -191,7 +191,7 @@ namespace ServeToMe.UserSystem
        
         static bool IN_ZERONET(uint i)
         {
-            return ((i & (uint)0xff000000) == 0);
+            return ((i & 0xff000000) == 0);
         }
 
         static bool IN_PRIVATE(uint i)

@@ -457,22 +457,22 @@ namespace ServeToMe.Server.Connection
 						for (int i = 0; i < count - 2; i++)
 						{
 							int b = _incoming.ReadByte();
-							if (b >= (byte)'0' && b <= (byte)'9')
+							if (b >= '0' && b <= '9')
 							{
 								// Accumulation starts from 0, because this method only runs when
 								// _pendingChunkSize is 0.
 								_pendingChunkSize <<= 4;
-								_pendingChunkSize += (int)(b - (byte)'0');
+								_pendingChunkSize += b - '0';
 							}
-							else if (b >= (byte)'a' && b <= (byte)'f')
+							else if (b >= 'a' && b <= 'f')
 							{
 								_pendingChunkSize <<= 4;
-								_pendingChunkSize += (int)(10 + (b - (byte)'a'));
+								_pendingChunkSize += 10 + (b - 'a');
 							}
-							else if (b >= (byte)'A' && b <= (byte)'F')
+							else if (b >= 'A' && b <= 'F')
 							{
 								_pendingChunkSize <<= 4;
-								_pendingChunkSize += (int)(10 + (b - (byte)'A'));
+								_pendingChunkSize += 10 + (b - 'A');
 							}
 							else
 								throw new System.IO.InvalidDataException();
