@@ -70,8 +70,7 @@ namespace ServeToMe.Log
 		
 		private static List<string> SqliteDatabaseSuffixes()
 		{
-			List<string> suffixes = new List<string>() { "", "-shm", "-wal" };
-			return suffixes;
+			return new List<string>() { "", "-shm", "-wal" };
 		}
 		
 		private void helpButton_Click(object sender, RoutedEventArgs e)
