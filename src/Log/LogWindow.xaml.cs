@@ -125,11 +125,7 @@ namespace ServeToMe.Log
 			
 			if (db == null) {
 				App.PostOnUISyncContext((object state2) => {
-					if (refreshTimer != null) {
-						refreshTimer.Dispose();
-					}
-					refreshTimer = new Utility.SingleFireTimer(5, Refresh);
-					refreshTimer.Start();
+					RestartRefreshTimer();
 				});
 				return;
 			}
@@ -146,11 +142,7 @@ namespace ServeToMe.Log
 			} catch (Exception) { // Probably the file has zero bytes.
 				App.PostOnUISyncContext((object state2) => {
 					CurrentData = new List<Row>();
-					if (refreshTimer != null) {
-						refreshTimer.Dispose();
-					}
-					refreshTimer = new Utility.SingleFireTimer(5, Refresh);
-					refreshTimer.Start();
+					RestartRefreshTimer();
 				});
 				return;
 			}
@@ -159,8 +151,7 @@ namespace ServeToMe.Log
 			// rescheduled. An empty table (0) always requeries.
 			if (source != null && newestRowId > 0 && newestRowId <= lastRefreshRowId) {
 				App.PostOnUISyncContext((object state2) => {
-					refreshTimer = new Utility.SingleFireTimer(5, Refresh);
-					refreshTimer.Start();
+					RestartRefreshTimer();
 				});
 				return;
 			}
@@ -217,14 +208,22 @@ namespace ServeToMe.Log
 				
 				App.PostOnUISyncContext((object state2) => {
 					CurrentData = newData;
-					// A refresh queued before this one may have armed a timer already.
-					if (refreshTimer != null) {
-						refreshTimer.Dispose();
-					}
-					refreshTimer = new Utility.SingleFireTimer(5, Refresh);
-					refreshTimer.Start();
+					RestartRefreshTimer();
 				});
 			}));
+		}
+
+		/// <summary>
+		/// Arms the next poll on the UI thread. A refresh queued before this one may have armed a
+		/// timer already, so that one is disposed and only one chain of polls runs.
+		/// </summary>
+		private void RestartRefreshTimer()
+		{
+			if (refreshTimer != null) {
+				refreshTimer.Dispose();
+			}
+			refreshTimer = new Utility.SingleFireTimer(5, Refresh);
+			refreshTimer.Start();
 		}
 
 		private void GridViewColumnHeaderClickedHandler(object sender, RoutedEventArgs e) {
